@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Start and Update are empty, so collisions play no sound yet.
-/// </summary>
 public class CollisionSound : MonoBehaviour {
 
 	// Use this for initialization
@@ -13,5 +10,9 @@ public class CollisionSound : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 	
+	}
+
+	void OnCollisionEnter (Collision collision) {
+		audio.Play ();
 	}
 }
