@@ -45,14 +45,6 @@ public static class Level
 		return Child (parent, name, Vector3.zero).AddComponent<T> ();
 	}
 
-	static T Slider<T> (Transform parent, string name) where T : Component
-	{
-		UISlider slider = Child<UISlider> (parent, name);
-		T hudSlider = slider.gameObject.AddComponent<T> ();
-		hudSlider.GetType ().GetField ("slider").SetValue (hudSlider, slider);
-		return hudSlider;
-	}
-
 	static void Ground (string name, int layer, Vector3 position, Vector3 size)
 	{
 		GameObject go = Child (null, name, position);
@@ -69,8 +61,10 @@ public static class Level
 		GameManager game = new GameObject ("GameManager").AddComponent<GameManager> ();
 		Transform hud = game.transform;
 		game.gameHUD = Child (hud, "HUD", Vector3.zero);
-		game.enginePower = Slider<EnginePower> (game.gameHUD.transform, "EnginePower");
-		game.engineTilt = Slider<EnginesTilt> (game.gameHUD.transform, "EnginesTilt");
+		game.enginePower = Child<EnginePower> (game.gameHUD.transform, "EnginePower");
+		game.enginePower.slider = game.enginePower.gameObject.AddComponent<UISlider> ();
+		game.engineTilt = Child<EnginesTilt> (game.gameHUD.transform, "EnginesTilt");
+		game.engineTilt.slider = game.engineTilt.gameObject.AddComponent<UISlider> ();
 		game.flightStick = Child<FlightStick> (game.gameHUD.transform, "FlightStick");
 		game.flightStick.knob = Child (game.flightStick.transform, "Knob", Vector3.zero).transform;
 		game.flightStick.range = 50;
@@ -137,7 +131,7 @@ public static class Level
 			engine.IdleRPM = 100;
 			engine.MaxRPM = 400;
 			engine.spoolRate = 300;
-			engine.maxThrust = 10000;
+			engine.maxThrust = 7000;
 		}
 		control.leftEngine.engineHolder = control.leftEngineHolder;
 		control.rightEngine.engineHolder = control.rightEngineHolder;

@@ -10,6 +10,7 @@ public static class Program
 	{
 		Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 		Level.Prefs (args);
+		Input.acceleration = new Vector3 (0, 0, -1);
 		new GameObject ("PluginManager").AddComponent<PluginManager> ().doTheRestart = true;
 		Level.Load ();
 
@@ -87,7 +88,7 @@ public static class Program
 	}
 
 	//What the player sees
-	public static string Status ()
+	static string Status ()
 	{
 		AircraftControl control = AircraftControl.aircraftControl;
 		GameManager game = GameManager.manager;

@@ -20,14 +20,44 @@ namespace UnityEngine
 		public static Vector3 forward { get { return new Vector3 (0, 0, 1); } }
 
 		public float magnitude { get { return Mathf.Sqrt (Dot (this, this)); } }
-		public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
+		public Vector3 normalized
+		{
+			get
+			{
+				float m = magnitude;
+				return m > 1e-5f ? this / m : zero;
+			}
+		}
 
-		public static Vector3 operator + (Vector3 a, Vector3 b) { return new Vector3 (a.x + b.x, a.y + b.y, a.z + b.z); }
-		public static Vector3 operator - (Vector3 a, Vector3 b) { return new Vector3 (a.x - b.x, a.y - b.y, a.z - b.z); }
-		public static Vector3 operator - (Vector3 a) { return new Vector3 (-a.x, -a.y, -a.z); }
-		public static Vector3 operator * (Vector3 a, float d) { return new Vector3 (a.x * d, a.y * d, a.z * d); }
-		public static Vector3 operator * (float d, Vector3 a) { return a * d; }
-		public static Vector3 operator / (Vector3 a, float d) { return new Vector3 (a.x / d, a.y / d, a.z / d); }
+		public static Vector3 operator + (Vector3 a, Vector3 b)
+		{
+			return new Vector3 (a.x + b.x, a.y + b.y, a.z + b.z);
+		}
+
+		public static Vector3 operator - (Vector3 a, Vector3 b)
+		{
+			return new Vector3 (a.x - b.x, a.y - b.y, a.z - b.z);
+		}
+
+		public static Vector3 operator - (Vector3 a)
+		{
+			return new Vector3 (-a.x, -a.y, -a.z);
+		}
+
+		public static Vector3 operator * (Vector3 a, float d)
+		{
+			return new Vector3 (a.x * d, a.y * d, a.z * d);
+		}
+
+		public static Vector3 operator * (float d, Vector3 a)
+		{
+			return a * d;
+		}
+
+		public static Vector3 operator / (Vector3 a, float d)
+		{
+			return new Vector3 (a.x / d, a.y / d, a.z / d);
+		}
 
 		public static float Dot (Vector3 a, Vector3 b)
 		{
@@ -64,11 +94,6 @@ namespace UnityEngine
 		internal static Vector3 From (N.Vector3 v)
 		{
 			return new Vector3 (v.X, v.Y, v.Z);
-		}
-
-		public override string ToString ()
-		{
-			return string.Format ("({0:F2}, {1:F2}, {2:F2})", x, y, z);
 		}
 	}
 
@@ -208,20 +233,70 @@ namespace UnityEngine
 		public const float Deg2Rad = (float)Math.PI / 180;
 		public const float Rad2Deg = 180 / (float)Math.PI;
 
-		public static float Sqrt (float f) { return (float)Math.Sqrt (f); }
-		public static float Cos (float f) { return (float)Math.Cos (f); }
-		public static float Acos (float f) { return (float)Math.Acos (f); }
-		public static float Asin (float f) { return (float)Math.Asin (f); }
-		public static float Atan2 (float y, float x) { return (float)Math.Atan2 (y, x); }
-		public static float Abs (float f) { return Math.Abs (f); }
-		public static int Abs (int i) { return Math.Abs (i); }
-		public static float Sign (float f) { return f >= 0 ? 1 : -1; }
-		public static int RoundToInt (float f) { return (int)Math.Round (f, MidpointRounding.ToEven); }
-		public static float Clamp (float value, float min, float max) { return value < min ? min : value > max ? max : value; }
-		public static float Clamp01 (float value) { return Clamp (value, 0, 1); }
-		public static float Lerp (float a, float b, float t) { return a + (b - a) * Clamp01 (t); }
-		public static float InverseLerp (float a, float b, float value) { return a == b ? 0 : Clamp01 ((value - a) / (b - a)); }
-		public static float Repeat (float t, float length) { return Clamp (t - (float)Math.Floor (t / length) * length, 0, length); }
+		public static float Sqrt (float f)
+		{
+			return (float)Math.Sqrt (f);
+		}
+
+		public static float Cos (float f)
+		{
+			return (float)Math.Cos (f);
+		}
+
+		public static float Acos (float f)
+		{
+			return (float)Math.Acos (f);
+		}
+
+		public static float Asin (float f)
+		{
+			return (float)Math.Asin (f);
+		}
+
+		public static float Atan2 (float y, float x)
+		{
+			return (float)Math.Atan2 (y, x);
+		}
+
+		public static float Abs (float f)
+		{
+			return Math.Abs (f);
+		}
+
+		public static float Sign (float f)
+		{
+			return f >= 0 ? 1 : -1;
+		}
+
+		public static int RoundToInt (float f)
+		{
+			return (int)Math.Round (f, MidpointRounding.ToEven);
+		}
+
+		public static float Clamp (float value, float min, float max)
+		{
+			return value < min ? min : value > max ? max : value;
+		}
+
+		public static float Clamp01 (float value)
+		{
+			return Clamp (value, 0, 1);
+		}
+
+		public static float Lerp (float a, float b, float t)
+		{
+			return a + (b - a) * Clamp01 (t);
+		}
+
+		public static float InverseLerp (float a, float b, float value)
+		{
+			return a == b ? 0 : Clamp01 ((value - a) / (b - a));
+		}
+
+		public static float Repeat (float t, float length)
+		{
+			return Clamp (t - (float)Math.Floor (t / length) * length, 0, length);
+		}
 
 		public static float MoveTowards (float current, float target, float maxDelta)
 		{

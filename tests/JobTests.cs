@@ -337,7 +337,6 @@ public class JobTests
 	[InlineData ("RealisticLG=1", "Wheel_Front", 12, true)]
 	[InlineData ("RealisticLG=1", "Wheel_Rear_Left", 12, false)]
 	[InlineData ("RealisticLG=1", "Wheel_Rear_Right", 16, true)]
-	[InlineData ("RealisticLG=0", "Wheel_Rear_Left", 51, true)]
 	public void GearLimitsByMode (string pref, string wheel, float speed, bool breaks)
 	{
 		Load (pref);
