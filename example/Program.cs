@@ -25,11 +25,7 @@ public static class Program
 					Command (words);
 				}
 			}
-			catch (FormatException)
-			{
-				Console.WriteLine ("Can't read: " + line);
-			}
-			catch (IndexOutOfRangeException)
+			catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
 			{
 				Console.WriteLine ("Can't read: " + line);
 			}
