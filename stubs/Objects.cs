@@ -304,12 +304,9 @@ namespace UnityEngine
 			}
 		}
 
-		/// One frame of the player loop: Awake and Start for what is new, fixed steps with physics, Update, then coroutines and invokes.
-		internal static void RunFrame (float deltaTime)
+		/// Awake, in creation order, for what is new on active objects.
+		internal static void AwakeNew ()
 		{
-			Time.deltaTime = deltaTime * Time.timeScale;
-			Time.time += Time.deltaTime;
-			Time.timeSinceLevelLoad += Time.deltaTime;
 			all.RemoveAll (b => b.destroyed);
 			foreach (MonoBehaviour b in all.ToArray ())
 			{
@@ -319,6 +316,15 @@ namespace UnityEngine
 					b.Call ("Awake");
 				}
 			}
+		}
+
+		/// One frame of the player loop: Awake and Start for what is new, fixed steps with physics, Update, then coroutines and invokes.
+		internal static void RunFrame (float deltaTime)
+		{
+			Time.deltaTime = deltaTime * Time.timeScale;
+			Time.time += Time.deltaTime;
+			Time.timeSinceLevelLoad += Time.deltaTime;
+			AwakeNew ();
 			foreach (MonoBehaviour b in all.ToArray ())
 			{
 				if (b.awoken && !b.started && b.isActiveAndEnabled)
@@ -381,7 +387,7 @@ namespace UnityEngine
 			levelToLoad = name;
 		}
 
-		/// The host's call for one frame of the player loop; a level load asked for during it happens at its end.
+		/// The host's call for one frame of the player loop; a level load asked for during it happens at its end, and the built level gets Awake.
 		public static void RunFrame (float deltaTime)
 		{
 			MonoBehaviour.RunFrame (deltaTime);
@@ -398,6 +404,7 @@ namespace UnityEngine
 				levelToLoad = null;
 				Time.timeSinceLevelLoad = 0;
 				levelBuilder ();
+				MonoBehaviour.AwakeNew ();
 			}
 		}
 	}
