@@ -14,7 +14,6 @@ namespace UnityEngine
 		public float mass = 1;
 		public float drag;
 		public float angularDrag = 0.05f;
-		public bool useGravity = true;
 		public Vector3 velocity;
 		public Vector3 angularVelocity;
 		public Vector3 centerOfMass;
@@ -34,14 +33,10 @@ namespace UnityEngine
 			AddTorque (transform.rotation * torque, mode);
 		}
 
-		/// Moves the body by its velocities; a grounded wheel of its own stops it sinking.
+		/// Moves the body by its velocities with gravity and drag; a grounded wheel of its own stops it sinking.
 		internal void Step (float deltaTime)
 		{
-			if (useGravity)
-			{
-				velocity += Physics.gravity * deltaTime;
-			}
-			velocity = velocity * Mathf.Clamp01 (1 - drag * deltaTime);
+			velocity = (velocity + Physics.gravity * deltaTime) * Mathf.Clamp01 (1 - drag * deltaTime);
 			angularVelocity = angularVelocity * Mathf.Clamp01 (1 - angularDrag * deltaTime);
 			foreach (GameObject go in GameObject.all)
 			{
