@@ -37,12 +37,9 @@ namespace UnityEngine
 			return base.GetHashCode ();
 		}
 
+		/// Destroys a GameObject with its children and components at once.
 		public static void Destroy (Object obj)
 		{
-			if (!obj)
-			{
-				return;
-			}
 			GameObject go = obj as GameObject;
 			if (go)
 			{
@@ -53,18 +50,13 @@ namespace UnityEngine
 				go.components.ForEach (c => c.destroyed = true);
 				go.transform.parent = null;
 				GameObject.all.Remove (go);
+				go.destroyed = true;
 			}
-			else
-			{
-				((Component)obj).gameObject.components.Remove ((Component)obj);
-			}
-			obj.destroyed = true;
 		}
 
 		public static void DontDestroyOnLoad (Object target)
 		{
-			GameObject go = target as GameObject ?? ((Component)target).gameObject;
-			go.transform.root.gameObject.kept = true;
+			((GameObject)target).transform.root.gameObject.kept = true;
 		}
 	}
 

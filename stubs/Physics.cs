@@ -116,7 +116,7 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public static Vector3 gravity = new Vector3 (0, -9.81f, 0);
+		internal static Vector3 gravity = new Vector3 (0, -9.81f, 0);
 
 		public static bool Raycast (Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
 		{
