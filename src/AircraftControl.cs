@@ -711,7 +711,7 @@ public class AircraftControl : MonoBehaviour
 			rightPropellerShadow.Material.SetFloat ("_RotationSpeed", -rightEngine.GetRPM () * 2);
 			
 			leftPropellerShadow.Material.SetFloat ("_ShadowAlpha", leftPropellerShadow.Color.a);
-			rightPropellerShadow.Material.SetFloat ("_ShadowAlpha", leftPropellerShadow.Color.a);
+			rightPropellerShadow.Material.SetFloat ("_ShadowAlpha", rightPropellerShadow.Color.a);
 			
 			leftPropellerShadow.ShadowSize = Mathf.Lerp (13.5f, 2f, tiltFactor);
 			rightPropellerShadow.ShadowSize = Mathf.Lerp (13.5f, 2f, tiltFactor);
