@@ -1,17 +1,6 @@
 using UnityEngine;
 
-//The HUD slider for nacelle tilt
-public class EnginesTilt : MonoBehaviour
+//The HUD slider for nacelle tilt, the same slider as thrust's
+public class EnginesTilt : EnginePower
 {
-	public UISlider slider;
-
-	public float GetValue ()
-	{
-		return slider.value;
-	}
-
-	public void SetValueInstant (float value)
-	{
-		slider.value = value;
-	}
 }

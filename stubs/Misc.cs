@@ -23,30 +23,25 @@ namespace UnityEngine
 		public bool enabled;
 	}
 
-	/// Device and keyboard state, set by the host.
+	/// The device's state, set by the host; the device has no keyboard.
 	public static class Input
 	{
 		public static Vector3 acceleration;
 		public static Gyroscope gyro = new Gyroscope ();
-		public static HashSet<KeyCode> keysDown = new HashSet<KeyCode> ();
-		public static HashSet<KeyCode> keysUp = new HashSet<KeyCode> ();
-		public static Dictionary<string, float> axes = new Dictionary<string, float> ();
 
 		public static bool GetKeyDown (KeyCode key)
 		{
-			return keysDown.Contains (key);
+			return false;
 		}
 
 		public static bool GetKeyUp (KeyCode key)
 		{
-			return keysUp.Contains (key);
+			return false;
 		}
 
 		public static float GetAxis (string axisName)
 		{
-			float value;
-			axes.TryGetValue (axisName, out value);
-			return value;
+			return 0;
 		}
 	}
 
