@@ -699,7 +699,7 @@ public class AircraftControl : MonoBehaviour
 			float zAngleFactor = 1 - Vector3.Angle (mainShadowTransform.rotation * Vector3.forward, thisTransform.forward)/180;
 			
 			mainShadowProjector.aspectRatio = 0.25f + 0.75f * xAngleFactor + 0.75f * (1 - zAngleFactor);
-			mainShadowProjector.orthoGraphicSize = 7f + 3 * zAngleFactor;
+			mainShadowProjector.orthographicSize = 7f + 3 * zAngleFactor;
 			
 			leftNacellaProjector.aspectRatio = Mathf.Lerp (1.33f, 4f, tiltFactor);
 			rightNacelaProjector.aspectRatio = Mathf.Lerp (1.33f, 4f, tiltFactor);

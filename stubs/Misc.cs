@@ -107,7 +107,7 @@ namespace UnityEngine
 	public class Projector : Behaviour
 	{
 		public float aspectRatio;
-		public float orthoGraphicSize;
+		public float orthographicSize;
 	}
 
 	public class ParticleSystem : Component
