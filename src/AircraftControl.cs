@@ -732,14 +732,7 @@ public class AircraftControl : MonoBehaviour
             airSpeed = thisRigidbody.velocity.magnitude / 0.514444f;
 			horizontalAirSpeed = new Vector3 (thisRigidbody.velocity.x, 0f, thisRigidbody.velocity.z).magnitude/0.514444f;
 			
-			float forwardVelocity = Vector3.Dot (thisRigidbody.velocity, thisTransform.forward)/0.514444f;
-		
 			float delta = Time.fixedDeltaTime;
-			
-			
-			float localUpToWorldUp = 1;
-			
-			localUpToWorldUp = Mathf.Cos (Vector3.Angle (thisTransform.up, Vector3.up) * Mathf.Deg2Rad);
 			
 			Vector3 localangvels = thisTransform.InverseTransformDirection (thisRigidbody.angularVelocity);
 			
@@ -762,8 +755,7 @@ public class AircraftControl : MonoBehaviour
 				sideSpeedFactor = 4000;
 			}
 		
-			WheelFrictionCurve f = new WheelFrictionCurve();
-			f = wheels[0].sidewaysFriction;
+			WheelFrictionCurve f = wheels[0].sidewaysFriction;
 			f.stiffness = sideSpeedFactor;
 			
 			for (i = 0; i < wheels.Length; i++)
@@ -845,7 +837,7 @@ public class AircraftControl : MonoBehaviour
 			
 			// In airplane mode on touch devices, roll input is replaced by a term from the roll
 			// angle error. Half of the stick's 90 degree target, 45 degrees of error, saturates
-			// it. The pitch error is computed but not applied.
+			// it.
 			if (pidController && isTouchDevice && flightModeFactor > 0)
 			{
 				targetWorldRotation = Quaternion.Euler (0, thisTransform.eulerAngles.y, 0);
@@ -855,7 +847,6 @@ public class AircraftControl : MonoBehaviour
                 targetWorldRotation = Quaternion.AngleAxis(pitchInput * 90, worldRight) * Quaternion.AngleAxis(-rollInput * 90, worldForward) * targetWorldRotation;
 
                 float rollAngleError = (Mathf.DeltaAngle(thisTransform.rotation.eulerAngles.z, targetWorldRotation.eulerAngles.z))/180;
-                float pitchAngleError = (Mathf.DeltaAngle(thisTransform.rotation.eulerAngles.x, targetWorldRotation.eulerAngles.x))/180;
 				rollInput = Mathf.Clamp(-rollAngleError * 2, -1, 1);
 			}
 			
