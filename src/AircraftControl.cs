@@ -823,10 +823,10 @@ public class AircraftControl : MonoBehaviour
                     float proportionalPitchOutput = forwardAngleController.GetOutput(pitchAngleError, delta);
                     float derivativePitchOutput = forwardAngularVelocityController.GetOutput(thisRigidbody.angularVelocity.x, delta);
                     
-                    rollOutput = proportionalPitchOutput + derivativePitchOutput;
-                    rollOutput = Mathf.Clamp(rollOutput, -maxCyclicTorque * cyclicMultiplier, maxCyclicTorque * cyclicMultiplier);
+                    float pitchOutput = proportionalPitchOutput + derivativePitchOutput;
+                    pitchOutput = Mathf.Clamp(pitchOutput, -maxCyclicTorque * cyclicMultiplier, maxCyclicTorque * cyclicMultiplier);
                     
-                    thisRigidbody.AddRelativeTorque(Vector3.right * 0.1f * cyclicMultiplier * heliModeFactor * rollOutput, ForceMode.VelocityChange);
+                    thisRigidbody.AddRelativeTorque(Vector3.right * 0.1f * cyclicMultiplier * heliModeFactor * pitchOutput, ForceMode.VelocityChange);
                 }
 				else
 				{
@@ -864,11 +864,11 @@ public class AircraftControl : MonoBehaviour
                 localAngularVelocity += Vector3.up * yawInput * speedFactor * 0.007f * Time.deltaTime * 50;
                 thisRigidbody.angularVelocity = thisTransform.TransformDirection(localAngularVelocity);
 
-                Vector3 horizontalVelocity = Vector3.Project(thisRigidbody.velocity, thisTransform.up);
-                Vector3 verticalVelocity = Vector3.ProjectOnPlane(thisRigidbody.velocity, thisTransform.up);
-                verticalVelocity = verticalVelocity.magnitude * thisTransform.forward;
+                Vector3 verticalVelocity = Vector3.Project(thisRigidbody.velocity, thisTransform.up);
+                Vector3 horizontalVelocity = Vector3.ProjectOnPlane(thisRigidbody.velocity, thisTransform.up);
+                horizontalVelocity = horizontalVelocity.magnitude * thisTransform.forward;
 
-                thisRigidbody.velocity = horizontalVelocity + verticalVelocity;
+                thisRigidbody.velocity = verticalVelocity + horizontalVelocity;
             }
 
 			// The final cap on world angular velocity, in rad/s per axis, is applied after all
@@ -883,21 +883,21 @@ public class AircraftControl : MonoBehaviour
 	/// </summary>
 	void ClampAngularVelocity (Vector3 arcadeMaxAngularVelocity)
 	{
-		Vector3 zworldAngVel = thisRigidbody.angularVelocity;
+		Vector3 worldAngularVelocity = thisRigidbody.angularVelocity;
 	
-		if (Mathf.Abs(zworldAngVel.x) > arcadeMaxAngularVelocity.x)
+		if (Mathf.Abs(worldAngularVelocity.x) > arcadeMaxAngularVelocity.x)
 		{
-			zworldAngVel = new Vector3(Mathf.Sign(zworldAngVel.x) * arcadeMaxAngularVelocity.x, zworldAngVel.y, zworldAngVel.z);
+			worldAngularVelocity = new Vector3(Mathf.Sign(worldAngularVelocity.x) * arcadeMaxAngularVelocity.x, worldAngularVelocity.y, worldAngularVelocity.z);
 		}
-		if (Mathf.Abs (zworldAngVel.y) > arcadeMaxAngularVelocity.y)
+		if (Mathf.Abs (worldAngularVelocity.y) > arcadeMaxAngularVelocity.y)
 		{
-			zworldAngVel = new Vector3 (zworldAngVel.x, Mathf.Sign (zworldAngVel.y) * arcadeMaxAngularVelocity.y, zworldAngVel.z);
+			worldAngularVelocity = new Vector3 (worldAngularVelocity.x, Mathf.Sign (worldAngularVelocity.y) * arcadeMaxAngularVelocity.y, worldAngularVelocity.z);
 		}
-		if (Mathf.Abs(zworldAngVel.z) > arcadeMaxAngularVelocity.z)
+		if (Mathf.Abs(worldAngularVelocity.z) > arcadeMaxAngularVelocity.z)
 		{
-			zworldAngVel = new Vector3(zworldAngVel.x, zworldAngVel.y, Mathf.Sign(zworldAngVel.z) * arcadeMaxAngularVelocity.z);
+			worldAngularVelocity = new Vector3(worldAngularVelocity.x, worldAngularVelocity.y, Mathf.Sign(worldAngularVelocity.z) * arcadeMaxAngularVelocity.z);
 		}
-		thisRigidbody.angularVelocity = zworldAngVel;
+		thisRigidbody.angularVelocity = worldAngularVelocity;
 	}
 	
 	public void RotorTriggered (Collider thisCollider, Collider otherCollider)
