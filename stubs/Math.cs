@@ -238,11 +238,6 @@ namespace UnityEngine
 			return (float)Math.Sqrt (f);
 		}
 
-		public static float Cos (float f)
-		{
-			return (float)Math.Cos (f);
-		}
-
 		public static float Acos (float f)
 		{
 			return (float)Math.Acos (f);
