@@ -48,7 +48,7 @@ public class JobTests
 		return Mathf.DeltaAngle (0, control.thisTransform.eulerAngles.x);
 	}
 
-	// 1 Tilt flying
+	// Tilt flying
 	[Fact]
 	public void TiltFlying ()
 	{
@@ -83,7 +83,7 @@ public class JobTests
 		Assert.Equal (0.4f, control.engineThrust, 3);
 	}
 
-	// 2 Yaw buttons
+	// Yaw buttons
 	[Fact]
 	public void YawButtonsRampInput ()
 	{
@@ -99,7 +99,7 @@ public class JobTests
 		Assert.Equal (0, control.yawInput, 3);
 	}
 
-	// 3 Nacelle tilt
+	// Nacelle tilt
 	[Fact]
 	public void NacellesTurnTowardTilt ()
 	{
@@ -120,7 +120,7 @@ public class JobTests
 		Assert.Equal (5, NacelleAngle (), 0);
 	}
 
-	// 4 Flaperons and rotor blur
+	// Flaperons and rotor blur
 	[Fact]
 	public void FlaperonsFollowRollAndRotorsBlurWithRpm ()
 	{
@@ -137,7 +137,7 @@ public class JobTests
 		Assert.True (control.leftCylinderPropeller.enabled && control.rightCylinderPropeller.enabled);
 	}
 
-	// 5 Engines
+	// Engines
 	[Fact]
 	public void EnginesLiftAndIgnitionSpoolsDown ()
 	{
@@ -156,7 +156,7 @@ public class JobTests
 		Assert.Equal (400, control.rightEngine.GetRPM (), 0);
 	}
 
-	// 6 Flight physics
+	// Flight physics
 	[Fact]
 	public void AirspeedSetsWheelStiffnessDragAndFlightMode ()
 	{
@@ -197,7 +197,7 @@ public class JobTests
 		Assert.True (Pitch () > 25);
 	}
 
-	// 7 Flight recorder and rewind
+	// Flight recorder and rewind
 	[Fact]
 	public void RecorderKeepsNewestAndRewindRestoresTwentiethNewest ()
 	{
@@ -229,7 +229,7 @@ public class JobTests
 		Assert.Equal (30, AircraftControl.flightData.Count);
 	}
 
-	// 8 Landing gear
+	// Landing gear
 	[Fact]
 	public void GearRetractsInTwoStagesInTheAir ()
 	{
@@ -261,7 +261,7 @@ public class JobTests
 		Assert.Equal ("OnGreen", game.landingGearIcon.spriteName);
 	}
 
-	// 9 Brakes
+	// Brakes
 	[Fact]
 	public void BrakeToggleBrakesTheWheels ()
 	{
@@ -277,7 +277,7 @@ public class JobTests
 		Assert.Equal (0, control.wheels[0].brakeTorque);
 	}
 
-	// 10 Rotor wash
+	// Rotor wash
 	[Fact]
 	public void RotorWashPlacesDustByDistance ()
 	{
@@ -304,7 +304,7 @@ public class JobTests
 		Assert.False (control.shadowsHolder.activeInHierarchy);
 	}
 
-	// 11 Shadows
+	// Shadows
 	[Fact]
 	public void ShadowsFollowHeadingTiltAndRpm ()
 	{
@@ -319,7 +319,7 @@ public class JobTests
 		Assert.Equal (200, control.leftPropellerShadow.Material.GetFloat ("_RotationSpeed"), 1);
 	}
 
-	// 12 Crashes
+	// Crashes
 	[Fact]
 	public void PartBreaksOffAndLevelFails ()
 	{
@@ -373,7 +373,7 @@ public class JobTests
 		Assert.Equal ("Your Right Engine collided with ", game.levelFailLabel.text);
 	}
 
-	// 13 Propeller strike
+	// Propeller strike
 	[Fact]
 	public void PropellerStrikeDestroysEngine ()
 	{
@@ -384,7 +384,7 @@ public class JobTests
 		Assert.Equal ("Your Left Engine's Propeller collided with RunWay.", game.levelFailLabel.text);
 	}
 
-	// 14 Camera views
+	// Camera views
 	[Fact]
 	public void CameraButtonSwitchesView ()
 	{
@@ -395,7 +395,7 @@ public class JobTests
 		Assert.True (control.ospreyAircraft.cameraViews[1].activeSelf);
 	}
 
-	// 15 Automatic restart
+	// Automatic restart
 	[Fact]
 	public void FirstLoadRestartsOnce ()
 	{
@@ -412,7 +412,7 @@ public class JobTests
 		Assert.Equal ("Flight", Application.loadedLevelName);
 	}
 
-	// 16 Checkpoints
+	// Checkpoints
 	[Fact]
 	public void LastCheckpointCompletesLevel ()
 	{
@@ -427,7 +427,7 @@ public class JobTests
 		Assert.False (game.gameHUD.activeSelf);
 	}
 
-	// 17 Collision sound
+	// Collision sound
 	[Fact]
 	public void ContactPlaysCollisionSound ()
 	{
@@ -437,7 +437,7 @@ public class JobTests
 		Assert.False (control.crashed);
 	}
 
-	// 18 Rotation helpers
+	// Rotation helpers
 	[Fact]
 	public void RotationHelpers ()
 	{
