@@ -437,13 +437,13 @@ public class AircraftControl : MonoBehaviour
                     // vectors, with both projected onto the device's YZ plane. The sign of the
                     // cross product against +X gives the direction. A 45 degree tilt gives full
                     // pitch input of 1.
-                    Vector3 su = Vector3.ProjectOnPlane(Input.acceleration, Vector3.right);
-                    Vector3 du = Vector3.ProjectOnPlane(calibrationAcceleration, Vector3.right);
+                    Vector3 currentGravity = Vector3.ProjectOnPlane(Input.acceleration, Vector3.right);
+                    Vector3 calibratedGravity = Vector3.ProjectOnPlane(calibrationAcceleration, Vector3.right);
 
 
-                    angle = Vector3.Angle(du, su);
+                    angle = Vector3.Angle(calibratedGravity, currentGravity);
 
-                    if (Vector3.Dot(Vector3.Cross(du, su), Vector3.right) < 0)
+                    if (Vector3.Dot(Vector3.Cross(calibratedGravity, currentGravity), Vector3.right) < 0)
                     {
                         angle = -angle;
                     }
